@@ -1,0 +1,9 @@
+namespace Selletec.ErpLink.Navision
+{
+    internal enum RowAction
+    {
+        None,
+        CreateUpdate,        
+        OnlyCreate
+    }
+}
