@@ -279,7 +279,7 @@ namespace Selletec.ErpLink.Navision
 				bool recordIsNew = !_helper.GetRecord(tableHandle, recordHandle, keyFields, values);
 				RowAction action = GetRowAction(row);
 
-				if( recordIsNew && action == RowAction.CreateOnly )
+				if( recordIsNew && action == RowAction.None )
 				{
 					_log.Debug("Record not exists, insert not allowed.");
 					return;

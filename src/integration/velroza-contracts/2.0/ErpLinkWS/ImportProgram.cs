@@ -1,0 +1,7 @@
+namespace Selletec.ErpLink.ErpLinkWS
+{
+    public enum ImportProgram
+    {
+        jalnoria
+    }
+}
