@@ -11,7 +11,7 @@ namespace Selletec.ErpLink
 {
     public abstract class ProgramBase<T> where T : SettingsBase, new()
     {
-        private static readonly ILog _log = LogManager.GetLogger(typeof(ProgramBase<T>));
+        private static readonly ILog _log = LogManager.GetLogger(typeof(ProgramBase<>));
 
         protected T Settings { get; private set; }
 
