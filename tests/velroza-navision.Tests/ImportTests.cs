@@ -83,13 +83,19 @@ namespace Selletec.ErpLink.Navision.Tests
         }
 
         [Fact]
-        public void MissingRequiredItemRefusesTheWholeOrder()
+        public void FailedOrderLeavesNothingInTheDatabase()
         {
             Assert.Throws<RequiredRecordNotFoundException>(() =>
                 _importer.Import(Order("<RequiredItem><Table>Item</Table><Field>No.</Field><Value>9999</Value></RequiredItem>")));
 
             Assert.Null(Field("Customer", "No.", "E-Mail", "new@shop.example"));
             Assert.Null(Field("Sales Header", "No.", "External Document No.", "W1"));
+
+            // a failure after the first records were written drops them too
+            Assert.Throws<ArgumentException>(() =>
+                _importer.Import(Order("<Customer><Mail->bad@shop.example</Mail-><Wmx2Nav_RowAction>Unknown</Wmx2Nav_RowAction></Customer>")));
+            Assert.Null(Field("Customer", "No.", "E-Mail", "new@shop.example"));
+            Assert.Equal("C00030", _helper.GenerateValueBySeries("CUST"));
         }
 
         [Fact]
