@@ -52,10 +52,6 @@
             <Your_Reference-><xsl:value-of select="concat(../@Number, '/', position())" /></Your_Reference->
             <Buy-from_Vendor_No.><xsl:value-of select="@Vendor" /></Buy-from_Vendor_No.>
           </Purchase_Header>
-        </xsl:if>
-      </xsl:for-each>
-      <xsl:for-each select="Line">
-        <xsl:if test="@Vendor">
           <Purchase_Line>
             <Document_Type>1</Document_Type>
             <Document_No.-><xsl:value-of select="concat(../@Number, '/', position())" /></Document_No.->
