@@ -125,7 +125,7 @@ namespace Selletec.ErpLink.Navision
 			_requiredItemTable = _dataSet.Tables[REQUIRED_ITEM_TABLE] ?? new DataTable(REQUIRED_ITEM_TABLE);
 			_seriesTable = _dataSet.Tables[SERIES_TABLE];
 
-			FixTablesStucture();
+			FixTablesStructure();
 		}
 
 		private static DataSet ReadDataSet(IXPathNavigable order)
@@ -187,7 +187,7 @@ namespace Selletec.ErpLink.Navision
 						continue;
 
 					PrimaryKeyInfo key = info.SalesLineKey;
-					if( !_helper.GetRecord(tableHandle, recordHandle, key.Fileds, key.Values) )
+					if( !_helper.GetRecord(tableHandle, recordHandle, key.Fields, key.Values) )
 						throw new ApplicationException(string.Format("Could not find record"));
 
 
@@ -229,7 +229,7 @@ namespace Selletec.ErpLink.Navision
 			return Array.Exists(_ignoredTables, match);
 		}
 
-		private void FixTablesStucture()
+		private void FixTablesStructure()
 		{
 			AddColumns(_referenceTable, new []{
 				DEST_TABLE_COLUMN,
@@ -368,10 +368,10 @@ namespace Selletec.ErpLink.Navision
 			if( idCustomer == null )
 				return;
 
-			string orderNumber = _helper.GetFieldData(tableHandle, recordHandle, ORDER_NUMBER_COLUMN).ToString();
+			string customerNumber = _helper.GetFieldData(tableHandle, recordHandle, ORDER_NUMBER_COLUMN).ToString();
 
-			_log.Info(string.Format("Save customer number '{0}' to contact '{1}'", orderNumber, idCustomer));
-			ServiceAgent.Current.SaveCustomerNumber(idCustomer, orderNumber);
+			_log.Info(string.Format("Save customer number '{0}' to contact '{1}'", customerNumber, idCustomer));
+			ServiceAgent.Current.SaveCustomerNumber(idCustomer, customerNumber);
 		}
 
 		private void SetSeriesFields(string tableName, int tableHandle, int recordHandle)
@@ -603,11 +603,11 @@ namespace Selletec.ErpLink.Navision
 			if( matches.Length == 1 )
 				return (string)matches[0][XML_NAME_COLUMN];
 
-			string withSpaces = navisionName.Replace(" ", "_");
-			if( table.Columns.Contains(withSpaces) )
-				return withSpaces;
+			string withUnderscores = navisionName.Replace(" ", "_");
+			if( table.Columns.Contains(withUnderscores) )
+				return withUnderscores;
 
-			return withSpaces + "-";
+			return withUnderscores + "-";
 		}
 
 		private string GetNavisionTableName(string tableName)

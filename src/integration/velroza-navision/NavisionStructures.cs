@@ -4,10 +4,10 @@ namespace Selletec.ErpLink.Navision
 {
 	public class PrimaryKeyInfo
 	{
-		private NavisionField[] _fileds;
-		public NavisionField[] Fileds
+		private NavisionField[] _fields;
+		public NavisionField[] Fields
 		{
-			get { return _fileds; }
+			get { return _fields; }
 		}
 
 		private object[] _values;
@@ -16,18 +16,18 @@ namespace Selletec.ErpLink.Navision
 			get { return _values; }
 		}
 
-		public PrimaryKeyInfo(NavisionField[] fileds, object[] values)
+		public PrimaryKeyInfo(NavisionField[] fields, object[] values)
 		{
-			if( fileds == null || fileds.Length == 0 )
-				throw new ArgumentException("is null or empty", "fileds");
+			if( fields == null || fields.Length == 0 )
+				throw new ArgumentException("is null or empty", "fields");
 
 			if( values == null || values.Length == 0 )
 				throw new ArgumentException("is null or empty", "values");
 
-			if( fileds.Length != values.Length )
+			if( fields.Length != values.Length )
 				throw new ArgumentException("Length of argument 'fields' must be equals to length of argument 'length'");
 
-			_fileds = fileds;
+			_fields = fields;
 			_values = values;
 		}
 	}
