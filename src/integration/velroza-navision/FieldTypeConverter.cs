@@ -10,56 +10,39 @@ namespace Selletec.ErpLink.Navision
             switch (fieldType)
             {
                 case NavisionFieldType.NavisionText:
-                    var text = NavisionText.Parse(value);
-                    return text.GetBytes();
+                    return NavisionText.Parse(value).GetBytes();
                 case NavisionFieldType.NavisionBinary:
-                    var binary = NavisionBinary.Parse(value);
-                    return binary.GetBytes();
+                    return NavisionBinary.Parse(value).GetBytes();
                 case NavisionFieldType.NavisionBlob:
-                    var blob = NavisionBlob.Parse(value);
-                    return blob.GetBytes();
+                    return NavisionBlob.Parse(value).GetBytes();
                 case NavisionFieldType.NavisionDate:
-                    var date = NavisionDate.Parse(value);
-                    return date.GetBytes();
+                    return NavisionDate.Parse(value).GetBytes();
                 case NavisionFieldType.NavisionDateFormula:
-                    var dateFormula = NavisionDateFormula.Parse(value);
-                    return dateFormula.GetBytes();
+                    return NavisionDateFormula.Parse(value).GetBytes();
                 case NavisionFieldType.NavisionDecimal:
-                    var decimalValue = NavisionDecimal.Parse(value);
-                    return decimalValue.GetBytes();
+                    return NavisionDecimal.Parse(value).GetBytes();
                 case NavisionFieldType.NavisionRecordId:
-                    var recordId = NavisionRecordId.Parse(value);
-                    return recordId.GetBytes();
+                    return NavisionRecordId.Parse(value).GetBytes();
                 case NavisionFieldType.NavisionTableFilter:
-                    var tableFilter = NavisionTableFilter.Parse(value);
-                    return tableFilter.GetBytes();
+                    return NavisionTableFilter.Parse(value).GetBytes();
                 case NavisionFieldType.NavisionTime:
-                    var time = NavisionTime.Parse(value);
-                    return time.GetBytes();
+                    return NavisionTime.Parse(value).GetBytes();
                 case NavisionFieldType.NavisionOption:
-                    var option = new NavisionOption(Convert.ToInt32(value));
-                    return option.GetBytes();
+                    return new NavisionOption(Convert.ToInt32(value)).GetBytes();
                 case NavisionFieldType.NavisionBigInteger:
-                    var biginteger = NavisionBigInteger.Parse(value);
-                    return biginteger.GetBytes();
+                    return NavisionBigInteger.Parse(value).GetBytes();
                 case NavisionFieldType.NavisionBoolean:
-                    var boolean = NavisionBoolean.Parse(value);
-                    return boolean.GetBytes();
+                    return NavisionBoolean.Parse(value).GetBytes();
                 case NavisionFieldType.NavisionCode:
-                    var code = NavisionCode.Parse(value);
-                    return code.GetBytes();
+                    return NavisionCode.Parse(value).GetBytes();
                 case NavisionFieldType.NavisionDateTime:
-                    var datetime = NavisionDateTime.Parse(value);
-                    return datetime.GetBytes();
+                    return NavisionDateTime.Parse(value).GetBytes();
                 case NavisionFieldType.NavisionDuration:
-                    var duration = NavisionDuration.Parse(value);
-                    return duration.GetBytes();
+                    return NavisionDuration.Parse(value).GetBytes();
                 case NavisionFieldType.NavisionGuid:
-                    var guid = NavisionGuid.Parse(value);
-                    return guid.GetBytes();
+                    return NavisionGuid.Parse(value).GetBytes();
                 case NavisionFieldType.NavisionInteger:
-                    var integer = new NavisionInteger(Int32.Parse(value));
-                    return integer.GetBytes();
+                    return new NavisionInteger(Int32.Parse(value)).GetBytes();
             }
 
             // not supported

@@ -188,7 +188,7 @@ namespace Selletec.ErpLink.Navision
 
 					PrimaryKeyInfo key = info.SalesLineKey;
 					if( !_helper.GetRecord(tableHandle, recordHandle, key.Fields, key.Values) )
-						throw new ApplicationException(string.Format("Could not find record"));
+						throw new ApplicationException("Could not find record");
 
 
 					_log.Debug(
@@ -225,8 +225,7 @@ namespace Selletec.ErpLink.Navision
 
 		private static bool IsIgnoredTable(DataTable table)
 		{
-			Predicate<string> match = item => item.Equals(table.TableName, StringComparison.OrdinalIgnoreCase);
-			return Array.Exists(_ignoredTables, match);
+			return Array.Exists(_ignoredTables, item => item.Equals(table.TableName, StringComparison.OrdinalIgnoreCase));
 		}
 
 		private void FixTablesStructure()

@@ -153,8 +153,7 @@ namespace Selletec.ErpLink.Navision
 
         public override object GetFieldData(int tableHandle, int recordHandle, int fieldNo)
         {
-            NavisionValue val = _service.GetFieldData(tableHandle, recordHandle, fieldNo);
-            return FieldTypeConverter.ToString(val);
+            return FieldTypeConverter.ToString(_service.GetFieldData(tableHandle, recordHandle, fieldNo));
         }
 
         public override int AllocRecord(int tableHandle)
