@@ -59,9 +59,9 @@ namespace Selletec.ErpLink.Navision
             }
         }
 
-        private static string ConvertName(string tableName)
+        private static string ConvertName(string name)
         {
-            return tableName.Replace("_", " ");
+            return name.Replace("_", " ");
         }
     }
 }
